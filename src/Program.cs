@@ -5,6 +5,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
 
 using FloatingBrightnessControl;
 
@@ -436,8 +438,25 @@ public class Program
         Console.WriteLine("主线程结束！");
     }
 
+    [DllImport("user32.dll")]
+    private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+
+    [DllImport("user32.dll")]
+    private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+    // 把已运行实例的窗口还原并置前；找不到窗口时什么也不做
     private static void ActivateExistingWindow()
     {
+        Process current = Process.GetCurrentProcess();
+        foreach (Process process in Process.GetProcessesByName(current.ProcessName))
+        {
+            if (process.Id != current.Id && process.MainWindowHandle != IntPtr.Zero)
+            {
+                ShowWindow(process.MainWindowHandle, 9); // SW_RESTORE
+                SetForegroundWindow(process.MainWindowHandle);
+                break;
+            }
+        }
     }
 
     public static void Main(string[] args)

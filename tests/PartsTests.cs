@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AutoStartDemo;
+using Microsoft.Win32;
+using Xunit;
+
+public class HardwareStatusTests
+{
+    [Fact]
+    public void Reset_ZeroesMeasurementsAndKeepsConnection()
+    {
+        var status = new HardwareStatus
+        {
+            bConnect = 1, CpuTemperature = 60, CpuUsage = 12.5f, CpuPower = 65f, CpuFrequency = 4200f, CpuVoltage = 1.2f, CpuFanSpeed = 900,
+            GpuTemperature = 50, GpuUsage = 30f, GpuPower = 110f, GpuFrequency = 1800f, GpuFanSpeed = 1350, DdrUsage = 41f
+        };
+
+        status.Reset();
+
+        Assert.Equal(new HardwareStatus().ToString(), status.ToString());
+        Assert.Equal(1, status.bConnect);
+    }
+}
+
+// 通过 HidCommunicator.SendHexData 向替身设备（HID_STANDIN_DIR 下的 AAAA_5555 文件）发送
+public class HidCommunicatorTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "HidStandIn_" + Guid.NewGuid().ToString("N"));
+
+    public HidCommunicatorTests()
+    {
+        Directory.CreateDirectory(_dir);
+        Environment.SetEnvironmentVariable("HID_STANDIN_DIR", _dir);
+    }
+
+    public void Dispose()
+    {
+        Directory.Delete(_dir, true);
+    }
+
+    [Fact]
+    public void SendHexData_WritesReportIdAndBytes0To62()
+    {
+        string device = Path.Combine(_dir, "AAAA_5555");
+        File.WriteAllText(device, "");
+        byte[] buffer = Enumerable.Range(0, 64).Select(i => (byte)(i + 1)).ToArray();
+
+        Assert.True(new HidCommunicator().SendHexData(buffer));
+        Assert.Equal(new[] { "01 " + string.Join(" ", buffer.Take(63).Select(b => b.ToString("X2"))) }, File.ReadAllLines(device));
+    }
+
+    [Fact]
+    public void SendHexData_FailsWithoutDeviceOrWithShortBuffer()
+    {
+        Assert.False(new HidCommunicator().SendHexData(new byte[64]));
+        File.WriteAllText(Path.Combine(_dir, "AAAA_5555"), "");
+        Assert.False(new HidCommunicator().SendHexData(new byte[62]));
+    }
+}
+
+public class AutoStartManagerTests
+{
+    private const string RunKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Run";
+
+    [Fact]
+    public void CheckAutoStart_RegistersRunningExecutableWhenMissingOrMoved()
+    {
+        string name = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
+        string expected = "\"" + Application.ExecutablePath + "\"";
+        try
+        {
+            SetRunValue(name, null);
+            AutoStartManager.CheckAutoStart(false);
+            Assert.Equal(expected, Registry.CurrentUser.OpenSubKey(RunKeyPath).GetValue(name));
+
+            SetRunValue(name, "\"/old/place/" + name + ".exe\"");
+            AutoStartManager.CheckAutoStart(false);
+            Assert.Equal(expected, Registry.CurrentUser.OpenSubKey(RunKeyPath).GetValue(name));
+        }
+        finally
+        {
+            SetRunValue(name, null);
+        }
+    }
+
+    private static void SetRunValue(string name, string value)
+    {
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RunKeyPath))
+        {
+            if (value == null)
+            {
+                key.DeleteValue(name, false);
+            }
+            else
+            {
+                key.SetValue(name, value);
+            }
+        }
+    }
+}
