@@ -76,10 +76,6 @@ namespace HidLibrary
 
         public bool WriteReport(HidReport report)
         {
-            if (!IsOpen)
-            {
-                return false;
-            }
             byte[] bytes = new[] { report.ReportId }.Concat(report.Data).ToArray();
             if (_device == null)
             {
