@@ -135,6 +135,7 @@ public class Program
                                 Console.WriteLine("\tCPU Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                                 FileLogger.WriteLine("\tCPU Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                             }
+                            if (sensor.Value == null) continue;   // 还没有读数的传感器本次跳过
 
                             // 获取CPU温度
                             if (sensor.SensorType == SensorType.Temperature)
@@ -214,6 +215,7 @@ public class Program
                                 Console.WriteLine("\n RAM Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                                 FileLogger.WriteLine("\n RAM Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                             }
+                            if (sensor.Value == null) continue;   // 还没有读数的传感器本次跳过
                             
                             // 检查传感器类型为负载
                             if (sensor.SensorType == SensorType.Load)
@@ -246,6 +248,7 @@ public class Program
                                 Console.WriteLine("\tGPU Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                                 FileLogger.WriteLine("\tGPU Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                             }
+                            if (sensor.Value == null) continue;   // 还没有读数的传感器本次跳过
                             // 获取GPU温度
                             if (sensor.SensorType == SensorType.Temperature)
                             {
@@ -310,6 +313,7 @@ public class Program
                                 Console.WriteLine("\t Sub Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                                 FileLogger.WriteLine("\t Sub Sensor: Type:{0}   Name:{1}  value:{2}", sensor.SensorType, sensor.Name, sensor.Value);
                             }
+                            if (sensor.Value == null) continue;   // 还没有读数的传感器本次跳过
 
                             // Fan0 keeps the fastest subhardware fan, so 900 and 1250 RPM give
                             // 1250.

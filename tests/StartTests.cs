@@ -41,6 +41,8 @@ public class StartTests
         byte[] buffer = RunUntilFirstReport(
             "Cpu | Intel Core i7-12700K | | Temperature | Core Max | 80\n" +
             "Cpu | Intel Core i7-12700K | | Temperature | CPU Package | 71\n" +
+            "Cpu | Intel Core i7-12700K | | Voltage | Vcore | \n" +                  // 还没有读数
+            "GpuIntel | Intel UHD Graphics 770 | | Temperature | GPU Core | \n" +    // 还没有读数
             "Motherboard | ASUS PRIME Z690-P | Nuvoton NCT6798D | Fan | Fan #1 | 900\n" +
             "Motherboard | ASUS PRIME Z690-P | Nuvoton NCT6798D | Fan | Fan #2 | 1250\n", out log);
 
