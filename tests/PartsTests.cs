@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using AutoStartDemo;
 using Microsoft.Win32;
@@ -24,7 +23,7 @@ public class HardwareStatusTests
     }
 }
 
-// 通过 HidCommunicator.SendHexData 向替身设备（HID_STANDIN_DIR 下的 AAAA_5555 文件）发送
+// HidCommunicator.SendHexData 的失败路径（替身设备：HID_STANDIN_DIR 下的 AAAA_5555 文件；发送成功的路径由 StartTests 覆盖）
 public class HidCommunicatorTests : IDisposable
 {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "HidStandIn_" + Guid.NewGuid().ToString("N"));
@@ -38,17 +37,6 @@ public class HidCommunicatorTests : IDisposable
     public void Dispose()
     {
         Directory.Delete(_dir, true);
-    }
-
-    [Fact]
-    public void SendHexData_WritesReportIdAndBytes0To62()
-    {
-        string device = Path.Combine(_dir, "AAAA_5555");
-        File.WriteAllText(device, "");
-        byte[] buffer = Enumerable.Range(0, 64).Select(i => (byte)(i + 1)).ToArray();
-
-        Assert.True(new HidCommunicator().SendHexData(buffer));
-        Assert.Equal(new[] { "01 " + string.Join(" ", buffer.Take(63).Select(b => b.ToString("X2"))) }, File.ReadAllLines(device));
     }
 
     [Fact]
