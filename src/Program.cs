@@ -27,7 +27,7 @@ public class Program
     static int Fan0 = 0;            // 其他风扇
     static int Fan1 = 0;            // 其他风扇
     static int FanCPU = 0;          // CPU风扇
-    static int gpu_load = 0;        // 温度
+    static int gpu_temp = 0;        // gpu温度
     static int gpu_fan = 0;         // gpu风扇
     static short drive_c_load = 50;   // C盘使用情况
 
@@ -89,7 +89,7 @@ public class Program
             // computer.Close runs only after this loop ends.
             while (_floatingForm.isReqExitMain() == false)
             {
-                // Per-tick values start from zero. gpu_fan and gpu_load are not reset, so they
+                // Per-tick values start from zero. gpu_fan and gpu_temp are not reset, so they
                 // keep the last value seen if their sensors disappear.
                 Fan0 = 0;
                 FanCPU = 0;
@@ -252,12 +252,12 @@ public class Program
                             // 获取GPU温度
                             if (sensor.SensorType == SensorType.Temperature)
                             {
-                                // gpu_load holds the GPU Core temperature. With several GPUs, the
+                                // gpu_temp takes the GPU Core temperature. With several GPUs, the
                                 // last one that has such a sensor wins.
                                 if (sensor.Name.Contains("GPU Core"))
                                 {
-                                    gpu_load = (int)sensor.Value;
-                                    _hardwareStatus.GpuTemperature = gpu_load;
+                                    gpu_temp = (int)sensor.Value;
+                                    _hardwareStatus.GpuTemperature = gpu_temp;
                                 }
                             }
                             // Every GPU fan sensor writes gpu_fan, so the last one in the list is
@@ -370,9 +370,9 @@ public class Program
                 // temperature.
                 if (_hardwareStatus.GpuTemperature == -1)
                 {
-                    gpu_load = _temp;
+                    gpu_temp = _temp;
                 }
-                _hardwareStatus.GpuTemperature = gpu_load;
+                _hardwareStatus.GpuTemperature = gpu_temp;
                 
                 // 16-bit values, low byte first: 65 gives 0x41, 0x00 and 1350 RPM gives 0x46,
                 // 0x05. A negative value such as -1 gives 0xFF, 0xFF.
@@ -380,8 +380,8 @@ public class Program
                 hexData[2] = (byte)((_temp >> 8) & 0xff);
                 hexData[3] = (byte)(FanCPU & 0xff);
                 hexData[4] = (byte)((FanCPU >> 8) & 0xff);
-                hexData[5] = (byte)(gpu_load & 0xff);
-                hexData[6] = (byte)((gpu_load >> 8) & 0xff);
+                hexData[5] = (byte)(gpu_temp & 0xff);
+                hexData[6] = (byte)((gpu_temp >> 8) & 0xff);
                 hexData[7] = (byte)(gpu_fan & 0xff);
                 hexData[8] = (byte)((gpu_fan >> 8) & 0xff);
 
