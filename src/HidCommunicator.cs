@@ -50,16 +50,7 @@ internal class HidCommunicator
 
             device.CloseDevice();
 
-            if (success)
-            {
-                // 发送成功
-                return true;
-            }
-            else
-            {
-                // 发送失败
-                return false;
-            }
+            return success;
         }
         catch (Exception)
         {
