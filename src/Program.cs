@@ -140,20 +140,17 @@ public class Program
                             // 获取CPU温度
                             if (sensor.SensorType == SensorType.Temperature)
                             {
-                                if (sensor.SensorType == SensorType.Temperature)
+                                // On AMD, both CPU Package and Tdie write CpuTemperature, so
+                                // whichever sensor comes later in the list wins.
+                                if (sensor.Name.Contains("CPU Package"))
                                 {
-                                    // On AMD, both CPU Package and Tdie write CpuTemperature, so
-                                    // whichever sensor comes later in the list wins.
-                                    if (sensor.Name.Contains("CPU Package"))
+                                    _hardwareStatus.CpuTemperature = (int)sensor.Value;
+                                }
+                                if (isAMD == true)
+                                {
+                                    if (sensor.Name.Contains("Tdie"))
                                     {
                                         _hardwareStatus.CpuTemperature = (int)sensor.Value;
-                                    }
-                                    if (isAMD == true)
-                                    {
-                                        if (sensor.Name.Contains("Tdie"))
-                                        {
-                                            _hardwareStatus.CpuTemperature = (int)sensor.Value;
-                                        }
                                     }
                                 }
                             }
