@@ -38,8 +38,8 @@ public class Program
     static FloatingForm _floatingForm = null;         // 显示浮窗
 
     // 设备VID/PID
-    const int VID = unchecked((int)0xAAAA);
-    const int PID = unchecked((int)0x5555);
+    const int VID = 0xAAAA;
+    const int PID = 0x5555;
 
     const byte OutEndpoint = 0x01;// 输出端点（OUT方向，HID标准通常为0x01）
     const int ReportLength = 64;    // 长度
@@ -203,8 +203,6 @@ public class Program
                     // 内存
                     if (hardware.HardwareType == HardwareType.Memory)
                     {
-                        var _ddrLoads = new List<float>();          // ddr使用率
-                        
                         foreach (var sensor in hardware.Sensors)
                         {
                             if (bfirstshow == true)
@@ -321,7 +319,7 @@ public class Program
                                     int tempfan = (int)sensor.Value;
                                     if (Fan0 < tempfan)
                                     {
-                                        Fan0 = (int)sensor.Value;
+                                        Fan0 = tempfan;
                                     }
                                 }
                             }
