@@ -45,7 +45,7 @@ public class Program
     const int ReportLength = 64;    // 长度
     const byte ReportId = 0x00;     // 报告类型
 
-    const int Timeout = 1000;     // 定时器循环时间
+    const int LoopInterval = 1000;  // 定时器循环时间
 
     private static Mutex _appMutex;
     /// <summary>
@@ -55,7 +55,7 @@ public class Program
     private const string UniqueMutexName = "SingleWellaTec_6F25B481-8E7E-4F3D-8868-78BFF074E789";
     /// <summary>
     /// Sampling loop on a thread-pool task: refresh sensors, fill _hardwareStatus, send one report,
-    /// update the window, then wait Timeout ms. It ends when the form requests exit.
+    /// update the window, then wait LoopInterval ms. It ends when the form requests exit.
     /// </summary>
     static async Task WorkerMethodAsync()
     {
@@ -85,7 +85,7 @@ public class Program
             computer.Open();
             update = new UpdateVisitor();
 
-            // Exit is checked once per tick, so closing can take up to one Timeout plus a scan.
+            // Exit is checked once per tick, so closing can take up to one LoopInterval plus a scan.
             // computer.Close runs only after this loop ends.
             while (_floatingForm.isReqExitMain() == false)
             {
@@ -426,9 +426,9 @@ public class Program
                 _hardwareStatus.bConnect = (bret == true) ? 1 : 0;
                 _floatingForm.setallInfo(_hardwareStatus);
 
-                // The delay comes after the work, so one tick lasts Timeout plus scan and send
+                // The delay comes after the work, so one tick lasts LoopInterval plus scan and send
                 // time.
-                await Task.Delay(Timeout);
+                await Task.Delay(LoopInterval);
             }
 
             computer.Close();
