@@ -469,9 +469,9 @@ public class Program
             Console.WriteLine("Hello, World!");
 
             System.Windows.Forms.Application.EnableVisualStyles();
+            System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
             // The form must exist before the worker starts, since the worker loop reads
             // _floatingForm on its first pass.
-            System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
             // 初始化窗口
             _floatingForm = new FloatingForm();
 
