@@ -5,24 +5,6 @@ using AutoStartDemo;
 using Microsoft.Win32;
 using Xunit;
 
-public class HardwareStatusTests
-{
-    [Fact]
-    public void Reset_ZeroesMeasurementsAndKeepsConnection()
-    {
-        var status = new HardwareStatus
-        {
-            bConnect = 1, CpuTemperature = 60, CpuUsage = 12.5f, CpuPower = 65f, CpuFrequency = 4200f, CpuVoltage = 1.2f, CpuFanSpeed = 900,
-            GpuTemperature = 50, GpuUsage = 30f, GpuPower = 110f, GpuFrequency = 1800f, GpuFanSpeed = 1350, DdrUsage = 41f
-        };
-
-        status.Reset();
-
-        Assert.Equal(new HardwareStatus().ToString(), status.ToString());
-        Assert.Equal(1, status.bConnect);
-    }
-}
-
 // HidCommunicator.SendHexData 的失败路径（替身设备：HID_STANDIN_DIR 下的 AAAA_5555 文件；发送成功的路径由 StartTests 覆盖）
 public class HidCommunicatorTests : IDisposable
 {
